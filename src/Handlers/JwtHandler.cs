@@ -1,0 +1,28 @@
+using System.Text;
+
+namespace WelsaDex.Session.Handlers;
+
+public interface IJwtHandler
+{
+    IEnumerable<System.Security.Claims.Claim> ValidateJwt(string jwt);
+}
+
+public partial class JwtHandler : IJwtHandler
+{
+    private readonly SmartSessionSettings _settings;
+    private readonly string? _tenant = null;
+
+    public JwtHandler(SmartSessionSettings settings)
+    {
+        _settings = settings;
+        _tenant = _settings.Tenant;
+    }
+
+    private byte[] SecurityKey()
+    {
+        var keyBytes = Encoding.ASCII.GetBytes($"00000000-0000-0000-0000-000000000000-" +
+                                               $"{_tenant}-" +
+                                               $"{_settings.Audience}");
+        return keyBytes;
+    }
+}

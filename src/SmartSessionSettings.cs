@@ -1,0 +1,7 @@
+namespace WelsaDex.Session;
+
+public class SmartSessionSettings
+{
+    public string? Audience { get; set; }
+    public string? Tenant { get; set; }
+}
