@@ -19,11 +19,7 @@ public partial class JwtHandler
         {
             return new JwtSecurityTokenHandler().ValidateToken(jwt, parameters, out _).Claims;
         }
-        catch (ArgumentException)
-        {
-            return null!;
-        }
-        catch (SecurityTokenException)
+        catch (Exception e) when (e is ArgumentException or SecurityTokenException)
         {
             return null!;
         }

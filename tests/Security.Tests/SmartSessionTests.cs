@@ -26,7 +26,7 @@ public class SmartSessionTests
             new("permissions", "read,write"), new("impersonated_admin_id", "i")
         };
         if (sessionId) claims.Add(new("session_id", "s"));
-        var key = new SymmetricSecurityKey(Encoding.ASCII.GetBytes($"00000000-0000-0000-0000-000000000000-{tenant}-a"));
+        var key = new SymmetricSecurityKey(Encoding.ASCII.GetBytes($"00000000-0000-0000-0000-000000000000-{tenant}-{Settings.Audience}"));
         var now = DateTime.UtcNow;
         return new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(null, audience, claims,
             now.AddMinutes(minutes - 60), now.AddMinutes(minutes), new SigningCredentials(key, SecurityAlgorithms.HmacSha256)));
