@@ -63,7 +63,7 @@ public class SessionContext : ISessionContext
 
     public void Authorized(string roles)
     {
-        if (Roles == null || Roles == null)
+        if (UserId == null || Roles == null)
         {
             throw new SmartSessionException(HttpStatusCode.Unauthorized, "Unauthorized");
         }
