@@ -4,4 +4,5 @@ public class SmartSessionSettings
 {
     public string? Audience { get; set; }
     public string? Tenant { get; set; }
+    public string? Secret { get; set; }
 }

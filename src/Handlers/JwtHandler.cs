@@ -16,11 +16,12 @@ public partial class JwtHandler : IJwtHandler
     {
         _settings = settings;
         _tenant = _settings.Tenant;
+        ArgumentException.ThrowIfNullOrEmpty(_settings.Secret);
     }
 
     private byte[] SecurityKey()
     {
-        var keyBytes = Encoding.ASCII.GetBytes($"00000000-0000-0000-0000-000000000000-" +
+        var keyBytes = Encoding.ASCII.GetBytes($"{_settings.Secret}-" +
                                                $"{_tenant}-" +
                                                $"{_settings.Audience}");
         return keyBytes;

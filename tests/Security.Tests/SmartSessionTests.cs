@@ -16,9 +16,9 @@ namespace Security.Tests;
 
 public class SmartSessionTests
 {
-    private static readonly SmartSessionSettings Settings = new() { Tenant = "t", Audience = "a" };
+    private static readonly SmartSessionSettings Settings = new() { Tenant = "t", Audience = "a", Secret = "11111111-2222-3333-4444-555555555555" };
 
-    private static string Token(string tenant = "t", string audience = "a", int minutes = 5, bool sessionId = true)
+    private static string Token(string secret = "11111111-2222-3333-4444-555555555555", string tenant = "t", string audience = "a", int minutes = 5, bool sessionId = true)
     {
         var claims = new List<Claim>
         {
@@ -26,7 +26,7 @@ public class SmartSessionTests
             new("permissions", "read,write"), new("impersonated_admin_id", "i")
         };
         if (sessionId) claims.Add(new("session_id", "s"));
-        var key = new SymmetricSecurityKey(Encoding.ASCII.GetBytes($"00000000-0000-0000-0000-000000000000-{tenant}-{Settings.Audience}"));
+        var key = new SymmetricSecurityKey(Encoding.ASCII.GetBytes($"{secret}-{tenant}-{Settings.Audience}"));
         var now = DateTime.UtcNow;
         return new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(null, audience, claims,
             now.AddMinutes(minutes - 60), now.AddMinutes(minutes), new SigningCredentials(key, SecurityAlgorithms.HmacSha256)));
@@ -101,10 +101,11 @@ public class SmartSessionTests
         Assert.Contains(claims, c => c.Type == ClaimTypes.Role && c.Value == "admin,user");
         Assert.Contains(claims, c => c.Type == "user_id" && c.Value == "u");
 
-        foreach (var bad in new[] { Token(tenant: "x"), Token(audience: "x"), Token(minutes: -10), "not-a-jwt" })
+        foreach (var bad in new[] { Token(secret: "00000000-0000-0000-0000-000000000000"), Token(tenant: "x"), Token(audience: "x"), Token(minutes: -10), "not-a-jwt" })
         {
             Assert.Null(handler.ValidateJwt(bad));
         }
+        Assert.Throws<ArgumentNullException>(() => new JwtHandler(new SmartSessionSettings { Tenant = "t", Audience = "a" }));
     }
 
     [Fact]
