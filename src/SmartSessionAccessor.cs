@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Http;
-using WelsaDex.Session.Constants;
 using WelsaDex.Session.Extensions;
 using WelsaDex.Session.Handlers;
 
@@ -43,15 +42,15 @@ public sealed class SmartSessionContextAccessor : ISmartSessionContextAccessor, 
 
     private bool IsHttpContext => _httpContextAccessor?.HttpContext is not null;
 
-    public string AccessToken => IsHttpContext ? GetKey<string>(global::WelsaDex.Session.Constants.Session.CONST_ACCESS_TOKEN) : _accessToken.Value;
-    public string AudienceId => IsHttpContext ? GetKey<string>(global::WelsaDex.Session.Constants.Session.CONST_AUDIENCE_ID) : _audienceId.Value;
-    public string ClientId => IsHttpContext ? GetKey<string>(global::WelsaDex.Session.Constants.Session.CONST_CLIENT_ID) : _clientId.Value;
-    public string UserId => IsHttpContext ? GetKey<string>(global::WelsaDex.Session.Constants.Session.CONST_USER_ID) : _userId.Value;
-    public string[] Roles => IsHttpContext ? GetKey<string[]>(global::WelsaDex.Session.Constants.Session.CONST_USER_ROLES) : _roles.Value;
-    public string[] Permissions => IsHttpContext ? GetKey<string[]>(global::WelsaDex.Session.Constants.Session.CONST_USER_PERMISSIONS) : _permissions.Value;
-    public string AppId => IsHttpContext ? GetKey<string>(global::WelsaDex.Session.Constants.Session.CONST_APP_ID) : _appId.Value;
-    public string ImpersonatedAdminId => IsHttpContext ? GetKey<string>(global::WelsaDex.Session.Constants.Session.CONST_IMPERSONATED_ADMIN_ID) : _impersonatedAdminId.Value;
-    public string SessionId => IsHttpContext ? GetKey<string>(global::WelsaDex.Session.Constants.Session.CONST_SESSION_ID) : _sessionId.Value;
+    public string AccessToken => IsHttpContext ? GetKey<string>(Constants.Session.CONST_ACCESS_TOKEN) : _accessToken.Value;
+    public string AudienceId => IsHttpContext ? GetKey<string>(Constants.Session.CONST_AUDIENCE_ID) : _audienceId.Value;
+    public string ClientId => IsHttpContext ? GetKey<string>(Constants.Session.CONST_CLIENT_ID) : _clientId.Value;
+    public string UserId => IsHttpContext ? GetKey<string>(Constants.Session.CONST_USER_ID) : _userId.Value;
+    public string[] Roles => IsHttpContext ? GetKey<string[]>(Constants.Session.CONST_USER_ROLES) : _roles.Value;
+    public string[] Permissions => IsHttpContext ? GetKey<string[]>(Constants.Session.CONST_USER_PERMISSIONS) : _permissions.Value;
+    public string AppId => IsHttpContext ? GetKey<string>(Constants.Session.CONST_APP_ID) : _appId.Value;
+    public string ImpersonatedAdminId => IsHttpContext ? GetKey<string>(Constants.Session.CONST_IMPERSONATED_ADMIN_ID) : _impersonatedAdminId.Value;
+    public string SessionId => IsHttpContext ? GetKey<string>(Constants.Session.CONST_SESSION_ID) : _sessionId.Value;
 
     public SmartSessionContextAccessor Set(string? jwt, string appId)
     {
@@ -83,15 +82,15 @@ public sealed class SmartSessionContextAccessor : ISmartSessionContextAccessor, 
 
         if (IsHttpContext)
         {
-            SetKey(global::WelsaDex.Session.Constants.Session.CONST_ACCESS_TOKEN, jwt);
-            SetKey(global::WelsaDex.Session.Constants.Session.CONST_AUDIENCE_ID, audienceId);
-            SetKey(global::WelsaDex.Session.Constants.Session.CONST_CLIENT_ID, clientId);
-            SetKey(global::WelsaDex.Session.Constants.Session.CONST_USER_ID, userId);
-            SetKey(global::WelsaDex.Session.Constants.Session.CONST_USER_ROLES, roles);
-            SetKey(global::WelsaDex.Session.Constants.Session.CONST_USER_PERMISSIONS, permissions);
-            SetKey(global::WelsaDex.Session.Constants.Session.CONST_APP_ID, appId);
-            SetKey(global::WelsaDex.Session.Constants.Session.CONST_IMPERSONATED_ADMIN_ID, impersonatedAdminId);
-            SetKey(global::WelsaDex.Session.Constants.Session.CONST_SESSION_ID, sessionId);
+            SetKey(Constants.Session.CONST_ACCESS_TOKEN, jwt);
+            SetKey(Constants.Session.CONST_AUDIENCE_ID, audienceId);
+            SetKey(Constants.Session.CONST_CLIENT_ID, clientId);
+            SetKey(Constants.Session.CONST_USER_ID, userId);
+            SetKey(Constants.Session.CONST_USER_ROLES, roles);
+            SetKey(Constants.Session.CONST_USER_PERMISSIONS, permissions);
+            SetKey(Constants.Session.CONST_APP_ID, appId);
+            SetKey(Constants.Session.CONST_IMPERSONATED_ADMIN_ID, impersonatedAdminId);
+            SetKey(Constants.Session.CONST_SESSION_ID, sessionId);
             return;
         }
 
