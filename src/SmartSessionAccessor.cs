@@ -1,3 +1,4 @@
+using System.Security.Claims;
 using Microsoft.AspNetCore.Http;
 using WelsaDex.Session.Extensions;
 using WelsaDex.Session.Handlers;
@@ -74,7 +75,7 @@ public sealed class SmartSessionContextAccessor : ISmartSessionContextAccessor, 
         var userId = payload?.FirstOrDefault(c => c.Type == "user_id")?.Value;
         var roles = payload
             ?.FirstOrDefault(claim =>
-                claim.Type == "http://schemas.microsoft.com/ws/2008/06/identity/claims/role")?.Value
+                claim.Type == ClaimTypes.Role)?.Value
             ?.Split(",");
         var permissions = payload?.FirstOrDefault(claim => claim.Type == "permissions")?.Value?.Split(",");
         var impersonatedAdminId = payload?.FirstOrDefault(c => c.Type == "impersonated_admin_id")?.Value;
