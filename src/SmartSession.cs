@@ -21,24 +21,24 @@ public class SmartSession : ISmartSession
         get
         {
             using var scope = _serviceScopeFactory.CreateScope();
-            var memoryAccessor = scope.ServiceProvider.GetRequiredService<ISmartSessionContextAccessor>();
+            var contextAccessor = scope.ServiceProvider.GetRequiredService<ISmartSessionContextAccessor>();
 
-            if (memoryAccessor.SessionId == null)
+            if (contextAccessor.SessionId == null)
             {
                 return new SessionContext();
             }
 
             return new SessionContext
             {
-                AccessToken = memoryAccessor.AccessToken,
-                AudienceId = memoryAccessor.AudienceId,
-                ClientId = memoryAccessor.ClientId,
-                UserId = memoryAccessor.UserId,
-                Roles = memoryAccessor.Roles,
-                Permissions = memoryAccessor.Permissions,
-                AppId = memoryAccessor.AppId,
-                ImpersonatedAdminId = memoryAccessor.ImpersonatedAdminId,
-                SessionId = memoryAccessor.SessionId
+                AccessToken = contextAccessor.AccessToken,
+                AudienceId = contextAccessor.AudienceId,
+                ClientId = contextAccessor.ClientId,
+                UserId = contextAccessor.UserId,
+                Roles = contextAccessor.Roles,
+                Permissions = contextAccessor.Permissions,
+                AppId = contextAccessor.AppId,
+                ImpersonatedAdminId = contextAccessor.ImpersonatedAdminId,
+                SessionId = contextAccessor.SessionId
             };
         }
     }
