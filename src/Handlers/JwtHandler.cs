@@ -10,7 +10,7 @@ public interface IJwtHandler
 public partial class JwtHandler : IJwtHandler
 {
     private readonly SmartSessionSettings _settings;
-    private readonly string? _tenant = null;
+    private readonly string? _tenant;
 
     public JwtHandler(SmartSessionSettings settings)
     {
@@ -21,9 +21,8 @@ public partial class JwtHandler : IJwtHandler
 
     private byte[] SecurityKey()
     {
-        var keyBytes = Encoding.ASCII.GetBytes($"{_settings.Secret}-" +
-                                               $"{_tenant}-" +
-                                               $"{_settings.Audience}");
-        return keyBytes;
+        return Encoding.ASCII.GetBytes($"{_settings.Secret}-" +
+                                       $"{_tenant}-" +
+                                       $"{_settings.Audience}");
     }
 }
