@@ -80,7 +80,7 @@ public class SessionContext : ISessionContext
     {
         var appList = apps.Split(",");
 
-        if (appList == null || appList == null)
+        if (appList == null)
         {
             throw new SmartSessionException(HttpStatusCode.Unauthorized, "Unauthorized app");
         }
